@@ -80,6 +80,7 @@ namespace LockDll
                     // The room text is concatenated into the JSON as is, so a quote inside it
                     // would break the string.
                     string retJson = "{'mode':'read','result':'ok','lockcode':'" + lockCode + "'}";
+                    ClosePort();
                     return retJson;
                 }
             }
@@ -87,8 +88,8 @@ namespace LockDll
             {
                 Toolkit.WriteLog(ex.ToString());
             }
-            // Reached on a read failure or an exception. The success path and the early return
-            // after a failed OpenPort both skip it.
+            // Reached on a read failure or an exception. The early return after a failed OpenPort
+            // skips it; the success path closes the port above.
             ClosePort();
             return READ_CARD_FAILED;
         }
@@ -111,8 +112,7 @@ namespace LockDll
                 BTime = BTime.Replace("%20", " ");
                 ETime = ETime.Replace("%20", " ");
                 // ParseExact throws if the text does not match the format exactly. That exception
-                // is caught below and st keeps the 0 from OpenPort, so the method then reports
-                // success.
+                // is caught below, where st is set to 1 so the method reports a failure.
                 DateTime tBTime = DateTime.ParseExact(BTime, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture);
                 // The encoder wants minutes precision: "2016-09-08 12:00:00" becomes
                 // "201609081200", and seconds are dropped.
@@ -151,6 +151,7 @@ namespace LockDll
             catch (Exception ex)
             {
                 Toolkit.WriteLog("制宾客卡异常输出：" + ex.StackTrace);
+                st = 1;
             }
             ClosePort();
             return st;

@@ -23,7 +23,6 @@ static int load_card(Card *card)
     char *fields[] = { card->room, card->gate, card->stime, card->lift };
     FILE *file = fopen(CARD_FILE, "r");
     int i, result = 0;
-    memset(card, 0, sizeof *card);
     if (file == NULL) return 1;
     if (fscanf(file, "%lld\n", (long long *)&card->cardno) != 1) result = 1;
     for (i = 0; i < 4 && result == 0; i++)
@@ -43,11 +42,6 @@ static void put_field(char *out, const char *value)
     out[15] = '\0';
 }
 
-static const char *text(const char *value)
-{
-    return value == NULL ? "" : value;
-}
-
 int Init(int software, const char *server, const char *username, int port, int Encoder, int TMEncoder)
 {
     return server != NULL && server[0] != '\0' ? 0 : 1;
@@ -60,13 +54,13 @@ int NewKey(const char *ROOMNO, const char *GATE, const char *STIME, const char *
     Card old;
     FILE *file;
     int64_t cardno;
-    if (ROOMNO == NULL || ROOMNO[0] == '\0') return 1;
+    if (ROOMNO[0] == '\0') return 1;
     cardno = load_card(&old) == 0 ? old.cardno + 1 : 1;
     file = fopen(CARD_FILE, "w");
     if (file == NULL) return 2;
-    fprintf(file, "%lld\n%s\n%s\n%s\n%s\n", (long long)cardno, ROOMNO, text(GATE), text(STIME), text(LIFT));
+    fprintf(file, "%lld\n%s\n%s\n%s\n%s\n", (long long)cardno, ROOMNO, GATE, STIME, LIFT);
     fclose(file);
-    if (CARDNO != NULL) *CARDNO = (int)cardno;
+    *CARDNO = (int)cardno;
     return 0;
 }
 
@@ -79,7 +73,7 @@ int ReadCard(char *room, char *gate, char *stime, char *guestname, char *guestid
     put_field(gate, card.gate);
     put_field(stime, card.stime);
     put_field(lift, card.lift);
-    if (cardno != NULL) *cardno = card.cardno;
+    *cardno = card.cardno;
     return 0;
 }
 

@@ -33,10 +33,10 @@ namespace LockDll.Tests
         public void WriteThenReadGivesTheRoomsLockcodeAndLogsIt()
         {
             Assert.Equal(0, LockDll.WriteCard("101", Begin, End, false));
-            Assert.Contains("锁号=101，起始时间=201609081200，结束时间=201609101200", LogText());
-            int logged = LogText().Length;
+            string log = LogText();
+            Assert.Contains("锁号=101，起始时间=201609081200，结束时间=201609101200", log);
             Assert.Equal("{'mode':'read','result':'ok','lockcode':'101'}", LockDll.ReadCard());
-            Assert.Contains("关闭端口成功", LogText().Substring(logged));
+            Assert.Contains("关闭端口成功", LogText().Substring(log.Length));
         }
 
         [Fact]

@@ -62,8 +62,9 @@ namespace LockDll
         {
             try
             {
-                StringBuilder stRoom = new StringBuilder();
-                StringBuilder stGuestname = new StringBuilder();
+                StringBuilder stRoom = new StringBuilder(256);
+                StringBuilder stGuestname = new StringBuilder(256);
+                StringBuilder stUnused = new StringBuilder(256);
                 String lockCode = "";
                 long cardNo = 0;
                 int sex = 0, guestcn = 0, breakfast = 0;
@@ -73,7 +74,7 @@ namespace LockDll
                 // The second argument of the native ReadCard is gate, but this call passes
                 // stGuestname as stime. The fields st and openflag receive sex and breakfast, and
                 // Breakfast receives guestcn. Only stRoom and cardNo are used afterwards.
-                st = Read_Card(stRoom, null, stGuestname, null, null, null, null, null, ref cardNo, ref sex, ref breakfast, ref guestcn);
+                st = Read_Card(stRoom, stUnused, stGuestname, stUnused, stUnused, stUnused, stUnused, stUnused, ref cardNo, ref sex, ref breakfast, ref guestcn);
                 if (st == 0)
                 {
                     lockCode = stRoom.ToString().Trim();
@@ -168,11 +169,12 @@ namespace LockDll
                 st = OpenPort();
                 // The card is read first, because EraseCard needs the card number stored on it.
                 if (st != 0) return st;
-                StringBuilder stRoom = new StringBuilder();
-                StringBuilder stGuestname = new StringBuilder();
+                StringBuilder stRoom = new StringBuilder(256);
+                StringBuilder stGuestname = new StringBuilder(256);
+                StringBuilder stUnused = new StringBuilder(256);
                 long cardNo = 0;
                 int sex = 0, guestcn = 0, breakfast = 0;
-                st = Read_Card(stRoom, null, stGuestname, null, null, null, null, null, ref cardNo, ref sex, ref breakfast, ref guestcn);
+                st = Read_Card(stRoom, stUnused, stGuestname, stUnused, stUnused, stUnused, stUnused, stUnused, ref cardNo, ref sex, ref breakfast, ref guestcn);
                 if (st == 0)
                 {
                     Toolkit.WriteLog("注销读卡卡号：" + cardNo.ToString());

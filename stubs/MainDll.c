@@ -34,12 +34,10 @@ static int load_card(Card *card)
     return result;
 }
 
-/* Copies a field into a caller's buffer, 15 characters at most and the closing NUL. */
+/* Copies a whole field into a caller's buffer, as the device does: it knows no buffer sizes. */
 static void put_field(char *out, const char *value)
 {
-    if (out == NULL) return;
-    strncpy(out, value, 15);
-    out[15] = '\0';
+    strcpy(out, value);
 }
 
 int Init(int software, const char *server, const char *username, int port, int Encoder, int TMEncoder)
@@ -73,6 +71,10 @@ int ReadCard(char *room, char *gate, char *stime, char *guestname, char *guestid
     put_field(gate, card.gate);
     put_field(stime, card.stime);
     put_field(lift, card.lift);
+    put_field(guestname, "");
+    put_field(guestid, "");
+    put_field(track1, "");
+    put_field(track2, "");
     *cardno = card.cardno;
     return 0;
 }

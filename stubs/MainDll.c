@@ -34,12 +34,6 @@ static int load_card(Card *card)
     return result;
 }
 
-/* Copies a whole field into a caller's buffer, as the device does: it knows no buffer sizes. */
-static void put_field(char *out, const char *value)
-{
-    strcpy(out, value);
-}
-
 int Init(int software, const char *server, const char *username, int port, int Encoder, int TMEncoder)
 {
     return server != NULL && server[0] != '\0' ? 0 : 1;
@@ -67,14 +61,15 @@ int ReadCard(char *room, char *gate, char *stime, char *guestname, char *guestid
 {
     Card card;
     if (load_card(&card) != 0) return 1;
-    put_field(room, card.room);
-    put_field(gate, card.gate);
-    put_field(stime, card.stime);
-    put_field(lift, card.lift);
-    put_field(guestname, "");
-    put_field(guestid, "");
-    put_field(track1, "");
-    put_field(track2, "");
+    /* Every text field is copied whole, as the device does: it knows no buffer sizes. */
+    strcpy(room, card.room);
+    strcpy(gate, card.gate);
+    strcpy(stime, card.stime);
+    strcpy(lift, card.lift);
+    strcpy(guestname, "");
+    strcpy(guestid, "");
+    strcpy(track1, "");
+    strcpy(track2, "");
     *cardno = card.cardno;
     return 0;
 }

@@ -14,9 +14,9 @@ namespace LockDll
         private static extern long GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
         /// <summary>
         /// Log files live under the process working directory at the moment this class is first
-        /// used, which is not necessarily the executable's folder.
+        /// used.
         /// </summary>
-        private static string exePath = System.Environment.CurrentDirectory; 
+        private static string workingDirectory = System.Environment.CurrentDirectory; 
 
         //写日志
         public static void WriteLog(string msg)
@@ -24,15 +24,15 @@ namespace LockDll
             StreamWriter sw = null;
             try
             {
-                if (!Directory.Exists(exePath + "/log/")) { Directory.CreateDirectory(exePath + "/log/"); }
+                if (!Directory.Exists(workingDirectory + "/log/")) { Directory.CreateDirectory(workingDirectory + "/log/"); }
                 // The existence check and create are not atomic. AppendText would also create the
                 // file on its own.
-                if (!File.Exists(exePath + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log"))
+                if (!File.Exists(workingDirectory + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log"))
                 {
-                    FileStream fs1 = File.Create(exePath + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log");
+                    FileStream fs1 = File.Create(workingDirectory + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log");
                     fs1.Flush(); fs1.Dispose(); fs1.Close();
                 }
-                sw = File.AppendText(exePath + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log");
+                sw = File.AppendText(workingDirectory + "/log/" + DateTime.Today.ToString("yyyyMMdd") + ".log");
                 sw.WriteLine("{0} {1}", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss:fff"), msg);
                 sw.Flush();
                 sw.Dispose();

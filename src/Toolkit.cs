@@ -180,12 +180,10 @@ namespace LockDll
         {
             try
             {
-                int DateCount = 0;
                 TimeSpan TimeSpan1 = new TimeSpan(EndTime.Ticks);
                 TimeSpan TimeSpan2 = new TimeSpan(StartTime.Ticks);
                 TimeSpan ts = TimeSpan1.Subtract(TimeSpan2).Duration();
-                DateCount = Convert.ToInt32(ts.Days);
-                return DateCount;
+                return ts.Days;
             }
             catch
             {
